@@ -904,10 +904,11 @@ namespace WindowsApplication1
                                 this.lblOutput.Content = "Select files to convert..";
                                 this.lblProgBar.Content = "Progress: " + twoDigitProgress + "%";
                             }
-                        // An encoder is done only when it reports the Complete phase and the
+                        // An encoder is done only when it reports the Completed phase and the
                         // rounded average is 100. At that point its id is removed, which resets
-                        // the bar and the button.
-                        if (args.Phase == EncoderProgressPhase.Complete && twoDigitProgress == 100)
+                        // the bar and the button, and the source files are deleted when the
+                        // setting asks for it.
+                        if (args.Phase == EncoderProgressPhase.Completed && twoDigitProgress == 100)
                         {
                             this.progBar.Value = 0;
                             this.lblOutput.Content = "Information : Completed";
@@ -915,6 +916,7 @@ namespace WindowsApplication1
 
                             if (ProcessIds_p.Contains(args.ProcessId))
                                 ProcessIds_p.Remove(args.ProcessId);
+                            DeleteSourceFile();
                         }
                         return null;
                     }), null);
