@@ -97,6 +97,7 @@ namespace WindowsApplication1
             if (checkEvalDays(15))
             {
                 Window1 win = new Window1();
+                win.productCode = productCode;
                 win.Show();
                 this.Close();
             }
