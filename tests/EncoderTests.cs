@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using FxVideoEncoder;
@@ -95,6 +96,13 @@ namespace VideoConverter.Tests
             Assert.All(encoding, e => Assert.InRange(e.PercentComplete, 0, 110));
 
             Assert.Equal(TimeSpan.FromSeconds(30), output.InputMedia.Duration);
+            Assert.Equal(new Size(320, 240), output.InputMedia.Dimensions);
+            Assert.Equal(new Size(320, 240), output.OutputMedia.Dimensions);
+
+            // The same encoder reads the header of its next converter again.
+            EncoderOutput second;
+            Encode(encoder, Input("avi"), out second);
+            Assert.Equal(TimeSpan.FromSeconds(30), second.InputMedia.Duration);
         }
 
         [Fact]
@@ -113,9 +121,19 @@ namespace VideoConverter.Tests
         public void DurationSetByTheCallerCutsTheOutput()
         {
             EncoderInput input = Input("avi");
-            input.Duration = TimeSpan.FromSeconds(2);
+            input.Duration = TimeSpan.FromSeconds(2.4);
             EncoderOutput output;
-            Encode(new Encoder(), input, out output);
+            // A culture with a decimal comma must not change the converter's arguments.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Encode(new Encoder(), input, out output);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(TimeSpan.FromSeconds(2), MediaInfo.GetMediaDuration(output.OutputMedia.Path));
             Assert.Equal(TimeSpan.FromSeconds(30), MediaInfo.GetMediaDuration(clip.Clip));

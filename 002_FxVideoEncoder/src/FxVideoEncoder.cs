@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Collections.Specialized;
+using System.Globalization;
 using DexterLib;
 
 namespace FxVideoEncoder
@@ -115,7 +116,7 @@ namespace FxVideoEncoder
                 // Fractional seconds are kept, for example 90.5 seconds gives "-t 90.5". A zero or
                 // negative duration omits "-t".
                 if (value.TotalSeconds > 0)
-                    OptionsCollection.Set("-t", value.TotalSeconds.ToString());
+                    OptionsCollection.Set("-t", value.TotalSeconds.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -596,6 +597,8 @@ namespace FxVideoEncoder
                 string outputPath = System.IO.Path.Combine(options.WorkFolder, newFileName + "." + options.OutputContentType);
 
                 CurrentEncoderOutput = new EncoderOutput();
+                // Each encode reads its own converter's header from the start.
+                NextOutputLine = -1;
                 CurrentEncoderOutput.InputMedia = new MediaInfo();
                 CurrentEncoderOutput.InputMedia.Path = inputPath;
 
@@ -708,7 +711,7 @@ namespace FxVideoEncoder
                                                             // The text after "time=" is read as seconds. For
                                                             // example, "time=12.50" with a 50 second total gives
                                                             // 25 percent. The percentage is not capped at 100.
-                                                            double seconds = double.Parse(t.Substring("time=".Length));
+                                                            double seconds = double.Parse(t.Substring("time=".Length), CultureInfo.InvariantCulture);
                                                             double percent = (seconds * 100) / CurrentEncoderOutput.OutputMedia.Duration.TotalSeconds;
 
                                                             EncoderProgressEventArgs args = new EncoderProgressEventArgs(percent, "Encoder in progress", EncoderProgressPhase.Encoding, p.Id);
@@ -813,7 +816,7 @@ namespace FxVideoEncoder
                         string[] ret = temp.Trim().Split(" ".ToCharArray());
                         if (ret != null && ret.Length > 0)
                         {
-                            double fps = double.Parse(ret[0]);
+                            double fps = double.Parse(ret[0], CultureInfo.InvariantCulture);
                             CurrentEncoderOutput.InputMedia.FramesPerSecond = Convert.ToInt32(fps);
                         }
                         continue;
@@ -821,9 +824,9 @@ namespace FxVideoEncoder
 
                     else if (new Regex(@"\dx\d").IsMatch(temp))
                     {
-                        // Both parts must parse as plain integers. The first parse failure ends
-                        // the loop for the whole line, and any values already set are kept.
-                        string[] ret = temp.Split("x".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        // Only the segment's first word is split, so "320x240 [sar 1:1 dar 4:3]"
+                        // gives 320 and 240 and a stream id such as "[0x1]" is passed over.
+                        string[] ret = temp.Trim().Split(" ".ToCharArray())[0].Split("x".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                         if (ret.Length == 2)
                         {
                             int width = int.Parse(ret[0]),
@@ -857,7 +860,7 @@ namespace FxVideoEncoder
                         string[] ret = temp.Trim().Split(" ".ToCharArray());
                         if (ret != null && ret.Length > 0)
                         {
-                            double fps = double.Parse(ret[0]);
+                            double fps = double.Parse(ret[0], CultureInfo.InvariantCulture);
                             CurrentEncoderOutput.OutputMedia.FramesPerSecond = Convert.ToInt32(fps);
                         }
                         continue;
@@ -865,7 +868,7 @@ namespace FxVideoEncoder
 
                     else if (new Regex(@"\dx\d").IsMatch(temp))
                     {
-                        string[] ret = temp.Split("x".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        string[] ret = temp.Trim().Split(" ".ToCharArray())[0].Split("x".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                         if (ret.Length == 2)
                         {
                             int width = int.Parse(ret[0]),
