@@ -1,8 +1,8 @@
 namespace WindowsApplication1
 {
     /// <summary>
-    /// The media file whose details the property grid shows; Window1 also locks on it while it
-    /// replaces it.
+    /// The media file whose details the property grid shows; Window1 replaces it while it holds
+    /// its minfoLock.
     /// </summary>
     public class MpegInfo
     {

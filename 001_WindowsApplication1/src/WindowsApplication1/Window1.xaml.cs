@@ -64,6 +64,7 @@ namespace WindowsApplication1
         private bool filStatus = false;
         private bool DeleteOperation = false;
         private MpegInfo minfo = new MpegInfo();
+        private readonly object minfoLock = new object();
         /// <summary>
         /// Holds the process ids of encoders that are still running. Progress, cancel and shutdown
         /// all use this list to find live encoders.
@@ -294,7 +295,7 @@ namespace WindowsApplication1
         private void dgFiles_Drop(object sender, System.Windows.DragEventArgs e)
         {
             // "FileNameW" asks for the dropped file paths as full Unicode strings.
-            string[] file = (string[])e.Data.GetData("FileNameW", true);
+            string[] file = (string[])e.Data.GetData("FileNameW", true) ?? new string[0];
             for (int i = 0; i < file.Length; i++)
             {
                 if (file[i].IndexOf(".mov") != -1)
@@ -303,6 +304,7 @@ namespace WindowsApplication1
                     dr[0] = null;
                     dr[1] = file[i];
                     dt.Rows.Add(dr);
+                    DeleteOperation = false;
                 }
             }
         }
@@ -314,7 +316,7 @@ namespace WindowsApplication1
         /// <param name="e">The <see cref="System.Windows.DragEventArgs"/> instance containing the event data.</param>
         private void Window1_Drop(object sender, System.Windows.DragEventArgs e)
         { 
-            string[] file = (string[])e.Data.GetData("FileNameW", true);
+            string[] file = (string[])e.Data.GetData("FileNameW", true) ?? new string[0];
             for (int i = 0; i < file.Length; i++)
             {
 
@@ -327,6 +329,7 @@ namespace WindowsApplication1
                     dr[0] = null;
                     dr[1] = file[i];
                     dt.Rows.Add(dr);
+                    DeleteOperation = false;
                 }
             }            
         }
@@ -402,9 +405,9 @@ namespace WindowsApplication1
             ArrayList objs;
           
             pbag = new PropertyBag();
-            // Replaces the shared MpegInfo while holding the lock on the old object. It reads the
-            // current row of the grid from this pool thread.
-            lock (minfo)
+            // Replaces the shared MpegInfo while holding minfoLock. It reads the current row of the
+            // grid from this pool thread.
+            lock (minfoLock)
             {
                 minfo = new MpegInfo(dgFiles.Rows[dgFiles.CurrentRow.Index].Cells[1].Value.ToString());
             }
@@ -462,7 +465,7 @@ namespace WindowsApplication1
                 {
                     switch (e.Property.Name)
                     {
-                        case "Duration": e.Value = mePlayer.NaturalDuration.TimeSpan.Seconds;
+                        case "Duration": e.Value = (int)mePlayer.NaturalDuration.TimeSpan.TotalSeconds;
                             break;
                         case "Start Time": e.Value = "00:00:00";
                             break;
@@ -544,7 +547,10 @@ namespace WindowsApplication1
                 
                 // Drops the file details of the removed selection. If the list is now empty, the
                 // player source is cleared so no removed clip stays loaded.
-                minfo = new MpegInfo();
+                lock (minfoLock)
+                {
+                    minfo = new MpegInfo();
+                }
                 if (dgFiles.RowCount > 0)
                     DeleteOperation = false;
                 else
@@ -904,18 +910,17 @@ namespace WindowsApplication1
                                 this.lblOutput.Content = "Select files to convert..";
                                 this.lblProgBar.Content = "Progress: " + twoDigitProgress + "%";
                             }
-                        // An encoder is done only when it reports the Completed phase and the
-                        // rounded average is 100. At that point its id is removed, which resets
-                        // the bar and the button, and the source files are deleted when the
-                        // setting asks for it.
+                        // An encoder that reports the Completed phase is no longer tracked. When
+                        // it also brings the rounded average to 100, the bar and the button are
+                        // reset, and the source files are deleted when the setting asks for it.
+                        if (args.Phase == EncoderProgressPhase.Completed && ProcessIds_p.Contains(args.ProcessId))
+                            ProcessIds_p.Remove(args.ProcessId);
                         if (args.Phase == EncoderProgressPhase.Completed && twoDigitProgress == 100)
                         {
                             this.progBar.Value = 0;
                             this.lblOutput.Content = "Information : Completed";
                             this.btnConvertNOW.Content = "CONVERT NOW";        
 
-                            if (ProcessIds_p.Contains(args.ProcessId))
-                                ProcessIds_p.Remove(args.ProcessId);
                             DeleteSourceFile();
                         }
                         return null;
