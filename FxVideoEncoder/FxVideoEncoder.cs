@@ -47,15 +47,15 @@ namespace FxVideoEncoder
             }
         }
 
-        public string SupplementryArgs
+        public string SupplementaryArgs
         {
             get
             {
-                return SupplementryArgs_p;
+                return SupplementaryArgs_p;
             }
             set
             {
-                SupplementryArgs_p = value;
+                SupplementaryArgs_p = value;
                 // The raw text becomes a key with an empty value, so it is passed through
                 // unchanged as extra arguments.
                 if (value != null)
@@ -446,7 +446,7 @@ namespace FxVideoEncoder
         private string InputFile_p;
         private bool OverwriteExisting_p;
         private string OutputFile_p;
-        private string SupplementryArgs_p;
+        private string SupplementaryArgs_p;
         private string OutputExtension_p;
 
         private System.Collections.Specialized.NameValueCollection OptionsCollection;
@@ -540,16 +540,16 @@ namespace FxVideoEncoder
         {
         }
 
-        EncoderProgressEventHandler c;
+        EncoderProgressEventHandler progressHandlers;
         /// <summary>
         /// Add and remove lock on this instance.
         /// </summary>
         public event EncoderProgressEventHandler EncoderEvent
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { c += value; }
+            add { progressHandlers += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { c -= value; }
+            remove { progressHandlers -= value; }
         }
 
         bool eventhandled = false;
@@ -574,7 +574,7 @@ namespace FxVideoEncoder
         /// <summary>
         /// Shared by all encoders; every encode adds its output path and nothing shown removes one.
         /// </summary>
-        static public ArrayList myList = new ArrayList();
+        static public ArrayList OutputPaths = new ArrayList();
 
         private bool EncodeProcess(EncoderInput options)
         {
@@ -598,7 +598,7 @@ namespace FxVideoEncoder
 
                 CurrentEncoderOutput = new EncoderOutput();
                 // Each encode reads its own converter's header from the start.
-                NextOutputLine = -1;
+                HeaderSection = -1;
                 CurrentEncoderOutput.InputMedia = new MediaInfo();
                 CurrentEncoderOutput.InputMedia.Path = inputPath;
 
@@ -609,7 +609,7 @@ namespace FxVideoEncoder
                     CurrentEncoderOutput.OutputMedia.Duration = options.Duration;
 
                 fxVideoOptions.OutputFile = outputPath;
-                myList.Add(outputPath);
+                OutputPaths.Add(outputPath);
 
                 p = new Process();
                 string myOptions = fxVideoOptions.GetOptions();
@@ -651,7 +651,7 @@ namespace FxVideoEncoder
         /// -1 means no header has been seen yet. 0 means the input section, 1 the output section,
         /// and 2 means "stream mapping" has been passed, after which lines are read as progress.
         /// </summary>
-        int NextOutputLine = -1;
+        int HeaderSection = -1;
         /// <summary>
         /// Runs on a pool thread only to queue the actual reader on another pool thread, then
         /// returns at once.
@@ -679,7 +679,7 @@ namespace FxVideoEncoder
                                 continue;
                             // Until "stream mapping" appears, every line goes to the header parser
                             // and none is taken as progress.
-                            if (NextOutputLine < 2)
+                            if (HeaderSection < 2)
                             {
                                 ParseForMediaInfo(line);
                             }
@@ -700,18 +700,18 @@ namespace FxVideoEncoder
                                             if (line.Contains("time="))
                                             {
 
-                                                string[] tempTime = line.Split(" ".ToCharArray());
+                                                string[] tokens = line.Split(" ".ToCharArray());
                                                 string tempMessage;
-                                                foreach (String t in tempTime)
+                                                foreach (String token in tokens)
                                                 {
-                                                    if (t.Contains("time="))
+                                                    if (token.Contains("time="))
                                                     {
                                                         try
                                                         {
                                                             // The text after "time=" is read as seconds. For
                                                             // example, "time=12.50" with a 50 second total gives
                                                             // 25 percent. The percentage is not capped at 100.
-                                                            double seconds = double.Parse(t.Substring("time=".Length), CultureInfo.InvariantCulture);
+                                                            double seconds = double.Parse(token.Substring("time=".Length), CultureInfo.InvariantCulture);
                                                             double percent = (seconds * 100) / CurrentEncoderOutput.OutputMedia.Duration.TotalSeconds;
 
                                                             EncoderProgressEventArgs args = new EncoderProgressEventArgs(percent, "Encoder in progress", EncoderProgressPhase.Encoding, p.Id);
@@ -756,8 +756,8 @@ namespace FxVideoEncoder
         /// </summary>
         protected void FireProgressUpdated(EncoderProgressEventArgs e)
         {
-            if (c != null)
-                c(this, e);
+            if (progressHandlers != null)
+                progressHandlers(this, e);
         }
 
         /// <summary>
@@ -779,12 +779,12 @@ namespace FxVideoEncoder
             try
             {
                 string DurationTmp = linelc.Substring(linelc.IndexOf("duration: ") + "duration: ".Length, 8);
-                string[] HourMintSec = DurationTmp.Split(':');
-                if (HourMintSec.Length == 3)
+                string[] HourMinSec = DurationTmp.Split(':');
+                if (HourMinSec.Length == 3)
                 {
-                    int Hour = int.Parse(HourMintSec[0]);
-                    int Min = int.Parse(HourMintSec[1]);
-                    int Sec = int.Parse(HourMintSec[2]);
+                    int Hour = int.Parse(HourMinSec[0]);
+                    int Min = int.Parse(HourMinSec[1]);
+                    int Sec = int.Parse(HourMinSec[2]);
                     CurrentEncoderOutput.InputMedia.Duration = new TimeSpan(Hour, Min, Sec);
                     // The caller's requested duration takes priority over the input's duration.
                     if (CurrentEncoderOutput.OutputMedia.Duration.TotalSeconds <= 0)
@@ -808,12 +808,12 @@ namespace FxVideoEncoder
         {
             try
             {
-                string[] tempCommon = linelc.Split(",".ToCharArray());
-                foreach (String temp in tempCommon)
+                string[] segments = linelc.Split(",".ToCharArray());
+                foreach (String segment in segments)
                 {
-                    if (new Regex(@"\d.\d+ fps").IsMatch(temp))
+                    if (new Regex(@"\d.\d+ fps").IsMatch(segment))
                     {
-                        string[] ret = temp.Trim().Split(" ".ToCharArray());
+                        string[] ret = segment.Trim().Split(" ".ToCharArray());
                         if (ret != null && ret.Length > 0)
                         {
                             double fps = double.Parse(ret[0], CultureInfo.InvariantCulture);
@@ -822,11 +822,11 @@ namespace FxVideoEncoder
                         continue;
                     }
 
-                    else if (new Regex(@"\dx\d").IsMatch(temp))
+                    else if (new Regex(@"\dx\d").IsMatch(segment))
                     {
                         // Only the segment's first word is split, so "320x240 [sar 1:1 dar 4:3]"
                         // gives 320 and 240 and a stream id such as "[0x1]" is passed over.
-                        string[] ret = temp.Trim().Split(" ".ToCharArray())[0].Split("x".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        string[] ret = segment.Trim().Split(" ".ToCharArray())[0].Split("x".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                         if (ret.Length == 2)
                         {
                             int width = int.Parse(ret[0]),
@@ -852,12 +852,12 @@ namespace FxVideoEncoder
         {
             try
             {
-                string[] tempCommon = linelc.Split(",".ToCharArray());
-                foreach (String temp in tempCommon)
+                string[] segments = linelc.Split(",".ToCharArray());
+                foreach (String segment in segments)
                 {
-                    if (new Regex(@"\d.\d+ fps").IsMatch(temp))
+                    if (new Regex(@"\d.\d+ fps").IsMatch(segment))
                     {
-                        string[] ret = temp.Trim().Split(" ".ToCharArray());
+                        string[] ret = segment.Trim().Split(" ".ToCharArray());
                         if (ret != null && ret.Length > 0)
                         {
                             double fps = double.Parse(ret[0], CultureInfo.InvariantCulture);
@@ -866,9 +866,9 @@ namespace FxVideoEncoder
                         continue;
                     }
 
-                    else if (new Regex(@"\dx\d").IsMatch(temp))
+                    else if (new Regex(@"\dx\d").IsMatch(segment))
                     {
-                        string[] ret = temp.Trim().Split(" ".ToCharArray())[0].Split("x".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        string[] ret = segment.Trim().Split(" ".ToCharArray())[0].Split("x".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                         if (ret.Length == 2)
                         {
                             int width = int.Parse(ret[0]),
@@ -894,14 +894,14 @@ namespace FxVideoEncoder
         {
             string linelc = line.ToLower();
             if (linelc.StartsWith("input"))
-                NextOutputLine = 0;//Start Input
+                HeaderSection = 0;//Start Input
             else if (linelc.StartsWith("output"))
-                NextOutputLine = 1;//Start Output
+                HeaderSection = 1;//Start Output
             else if (linelc.StartsWith("stream mapping"))
-                NextOutputLine = 2;//Start Media Reading
+                HeaderSection = 2;//Start Media Reading
             else
             {
-                switch (NextOutputLine)
+                switch (HeaderSection)
                 {
                     case 0:
                         if (linelc.Contains("duration"))

@@ -49,7 +49,7 @@ namespace WindowsApplication1
         public static string strSampleRate = "";
         /// <summary>
         /// When this is true, cancelling deletes the output files that the encoder recorded in
-        /// Encoder.myList.
+        /// Encoder.OutputPaths.
         /// </summary>
         public static bool DelTargetCancelFile = false;
         /// <summary>
@@ -687,7 +687,7 @@ namespace WindowsApplication1
 
                     // Clears the list of output files from the previous run, so a cancel deletes
                     // only the outputs of this run.
-                    FxVideoEncoder.Encoder.myList.Clear();
+                    FxVideoEncoder.Encoder.OutputPaths.Clear();
                     EncoderInput input = new EncoderInput();
 
                     if (strVideoBitRate != "")
@@ -791,12 +791,12 @@ namespace WindowsApplication1
                     try
                     {
                         // Deletes each output file this run produced. If any deletion fails, the
-                        // loop stops and myList is not cleared.
-                        for (int j = 0; j < FxVideoEncoder.Encoder.myList.Count; j++)
+                        // loop stops and OutputPaths is not cleared.
+                        for (int j = 0; j < FxVideoEncoder.Encoder.OutputPaths.Count; j++)
                         {
-                            System.IO.File.Delete(FxVideoEncoder.Encoder.myList[j].ToString());
+                            System.IO.File.Delete(FxVideoEncoder.Encoder.OutputPaths[j].ToString());
                         }
-                        FxVideoEncoder.Encoder.myList.Clear();
+                        FxVideoEncoder.Encoder.OutputPaths.Clear();
                     }
                     catch (Exception ex)
                     {

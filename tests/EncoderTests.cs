@@ -85,7 +85,7 @@ namespace VideoConverter.Tests
             string expected = output.OutputMedia.Path;
             Assert.EndsWith("clip.avi", expected);
             Assert.True(new FileInfo(expected).Length > 0);
-            Assert.Contains(expected, Encoder.myList.ToArray());
+            Assert.Contains(expected, Encoder.OutputPaths.ToArray());
 
             EncoderProgressEventArgs last = events[events.Count - 1];
             Assert.Equal(EncoderProgressPhase.Completed, last.Phase);
