@@ -97,9 +97,6 @@ namespace FxVideoEncoder
                 {
                     OptionsCollection.Set("-r", value.ToString());
                 }
-                else
-                {
-                }
             }
         }
 
@@ -142,12 +139,9 @@ namespace FxVideoEncoder
             {
                 OverwriteExisting_p = value;
                 // When true, "-y" sits near the front, ahead of every option except the input.
-                if (Convert.ToBoolean(value))
+                if (value)
                 {
                     OptionsCollection.Set("-y", "");
-                }
-                else
-                {
                 }
             }
         }
@@ -240,11 +234,11 @@ namespace FxVideoEncoder
                         break;
 
                     case "3gp":
-                        OptionsCollection.Set("-ac", "1");
+                        OptionsCollection.Set("-ac", EncoderConstants.AudioChannel);
                         OptionsCollection.Set("-acodec", "amr_nb");
                         OptionsCollection.Set("-vcodec", "h263");
                         OptionsCollection.Set("-ab", "64");
-                        OptionsCollection.Set("-ar", "8000");
+                        OptionsCollection.Set("-ar", EncoderConstants.AudioRate);
                         OutputExtension = "3gp";
                         break;
 
@@ -423,10 +417,8 @@ namespace FxVideoEncoder
             string result = string.Empty;
             if (OptionsCollection != null)
             {
-                string key;
-                foreach (System.Object keyObjekcts in OptionsCollection.AllKeys)
+                foreach (string key in OptionsCollection.AllKeys)
                 {
-                    key = (string)keyObjekcts;
                     result += string.Format("{0} {1} ", key, OptionsCollection[key]);
                 }
             }
@@ -660,9 +652,6 @@ namespace FxVideoEncoder
         {
             Process p = (Process)state;
 
-            DateTime start = DateTime.UtcNow;
-            double percentfinished = 0;
-
             string line = "";
             ThreadPool.QueueUserWorkItem(delegate
             {
@@ -701,7 +690,6 @@ namespace FxVideoEncoder
                                             {
 
                                                 string[] tokens = line.Split(" ".ToCharArray());
-                                                string tempMessage;
                                                 foreach (String token in tokens)
                                                 {
                                                     if (token.Contains("time="))
@@ -717,11 +705,10 @@ namespace FxVideoEncoder
                                                             EncoderProgressEventArgs args = new EncoderProgressEventArgs(percent, "Encoder in progress", EncoderProgressPhase.Encoding, p.Id);
                                                             FireProgressUpdated(args);
                                                         }
-                                                        catch (Exception Ex)
+                                                        catch (Exception)
                                                         {
                                                             // A token that fails to parse is ignored and the
                                                             // remaining tokens are still scanned.
-                                                            tempMessage = Ex.Message;
                                                         }
                                                     }
                                                 }
@@ -765,8 +752,7 @@ namespace FxVideoEncoder
         /// </summary>
         private void p_Exited(object sender, EventArgs e)
         {
-            double percent = 100;
-            EncoderProgressEventArgs args = new EncoderProgressEventArgs(percent, "Encoder in progress", EncoderProgressPhase.Completed, PID_p);
+            EncoderProgressEventArgs args = new EncoderProgressEventArgs(100, "Encoder in progress", EncoderProgressPhase.Completed, PID_p);
             FireProgressUpdated(args);
         }
         /// <summary>
@@ -986,8 +972,8 @@ namespace FxVideoEncoder
             if ((originalSize.Width > Dimensions.Width) || (originalSize.Height > Dimensions.Height))
             {
                 //  Calculate both aspects
-                double WidthRatio = (double)originalSize.Width / (double)Dimensions.Width;
-                double HeightRatio = (double)originalSize.Height / (double)Dimensions.Height;
+                double WidthRatio = (double)originalSize.Width / Dimensions.Width;
+                double HeightRatio = (double)originalSize.Height / Dimensions.Height;
 
                 //  The one that is the greater is used to calculate the thumbnail size
                 double ZoomFactor = (WidthRatio > HeightRatio) ? 1 / WidthRatio : 1 / HeightRatio;
