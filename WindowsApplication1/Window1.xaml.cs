@@ -25,9 +25,9 @@ namespace WindowsApplication1
     /// </summary>
     public partial class Window1 : Window
     {
-        #region Varibales
+        #region Variables
        
-        #region Static Varibales
+        #region Static Variables
         /// <summary>
         /// When this is set before the window loads, that file is already in the list when the
         /// window opens.
@@ -179,7 +179,7 @@ namespace WindowsApplication1
         #region Events
 
         /// <summary>
-        /// Mins the H_ mouse left button down.
+        /// Minimizes the window when the MinHS image is clicked.
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="System.Windows.Input.MouseButtonEventArgs"/> instance containing the event data.</param>
@@ -189,7 +189,7 @@ namespace WindowsApplication1
         }
       
         /// <summary>
-        /// Closes the H_ mouse left button down.
+        /// Closes the window when the CloseHS image is clicked.
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="System.Windows.Input.MouseButtonEventArgs"/> instance containing the event data.</param>
@@ -396,9 +396,9 @@ namespace WindowsApplication1
         #region Methods
 
         /// <summary>
-        /// Properties the bag.
+        /// Fills the property grid with the details of the file in the current row.
         /// </summary>
-        /// <param name="state">The state.</param>
+        /// <param name="state">Not used.</param>
         private void PropertyBag(object state)
         {
             PropertyBag pbag;
@@ -427,7 +427,6 @@ namespace WindowsApplication1
             pbag.Properties.Add(new PropertySpec("Has Audio", typeof(System.Windows.Controls.Image), "Has Audio", "Has Audio."));
 
             objs = new ArrayList();
-            objs.Clear();
             objs.Add(pbag);
             
             // propGrid is a Windows Forms control, so it has to be updated on the UI thread.
@@ -457,7 +456,6 @@ namespace WindowsApplication1
         {
             try
             {
-                DataView dv = (DataView)dgFiles.DataSource;
                 // The property grid calls this for each property it shows. Errors, such as no
                 // media being open yet, are caught so the grid shows a blank value for that
                 // property.
@@ -490,10 +488,10 @@ namespace WindowsApplication1
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void btnBrowse_Click(object sender, EventArgs e)
         {
-            FolderBrowserDialog objSFD = new FolderBrowserDialog();
-            if (objSFD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            FolderBrowserDialog objFBD = new FolderBrowserDialog();
+            if (objFBD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                txtOutputPath.Text = objSFD.SelectedPath.ToString();
+                txtOutputPath.Text = objFBD.SelectedPath;
             }
         }
 
@@ -505,15 +503,15 @@ namespace WindowsApplication1
         private void btnAddFiles_Click(object sender, EventArgs e)
         {
             
-            OpenFileDialog objSFD = new OpenFileDialog();
-            objSFD.Filter = "All Media Files (*.mov)|*.mov";         
-            if (objSFD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            OpenFileDialog objOFD = new OpenFileDialog();
+            objOFD.Filter = "All Media Files (*.mov)|*.mov";         
+            if (objOFD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                if (objSFD.FileName.ToLower().IndexOf(".mov") != -1)
+                if (objOFD.FileName.ToLower().IndexOf(".mov") != -1)
                 {
                     DataRow dr = dt.NewRow();
                     dr[0] = null;
-                    dr[1] = objSFD.FileName;
+                    dr[1] = objOFD.FileName;
                     dt.Rows.Add(dr);
                     DeleteOperation = false;
                 }
@@ -589,10 +587,10 @@ namespace WindowsApplication1
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void btnAddFolder_Click(object sender, EventArgs e)
         {           
-            FolderBrowserDialog objSFD = new FolderBrowserDialog();
-            if (objSFD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            FolderBrowserDialog objFBD = new FolderBrowserDialog();
+            if (objFBD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                DirectoryInfo d = new DirectoryInfo(objSFD.SelectedPath);
+                DirectoryInfo d = new DirectoryInfo(objFBD.SelectedPath);
                 FileInfo []fInfo = d.GetFiles();
                 for (int i = 0; i < fInfo.Length; i++)
                 {
@@ -623,14 +621,14 @@ namespace WindowsApplication1
                 dgFiles.RowHeadersDefaultCellStyle.BackColor = System.Drawing.Color.Black;
                 dgFiles.RowHeadersDefaultCellStyle.ForeColor = System.Drawing.Color.Silver;
                 dgFiles.ColumnHeadersDefaultCellStyle.Font = new System.Drawing.Font("Verdana", 8.0F,
-                    ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Bold)), ((System.Drawing.GraphicsUnit)(System.Drawing.GraphicsUnit.Point)));
+                    System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point);
                 dgFiles.ColumnHeadersDefaultCellStyle.BackColor = System.Drawing.Color.Black;
                 dgFiles.ColumnHeadersDefaultCellStyle.ForeColor = System.Drawing.Color.Silver;
                 dgFiles.GridColor = System.Drawing.Color.Black;
                 dgFiles.RowsDefaultCellStyle.SelectionBackColor = System.Drawing.Color.Silver;
                 dgFiles.RowsDefaultCellStyle.SelectionForeColor = System.Drawing.Color.Black;
                 dgFiles.RowsDefaultCellStyle.Font = new System.Drawing.Font("Verdana", 8.0F,
-                    ((System.Drawing.FontStyle)(System.Drawing.FontStyle.Regular)), ((System.Drawing.GraphicsUnit)(System.Drawing.GraphicsUnit.Point)));
+                    System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
                 dgFiles.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
                 dgFiles.RowHeadersDefaultCellStyle.SelectionBackColor = System.Drawing.Color.Black;
                 dgFiles.RowHeadersDefaultCellStyle.SelectionForeColor = System.Drawing.Color.White;
@@ -674,7 +672,6 @@ namespace WindowsApplication1
             // any other text (CANCEL) cancels the running one.
             if (this.btnConvertNOW.Content == "CONVERT NOW")
             {
-                string FrameRate = strFrameSize;                              
                 bool blChecked = false;
                 // Both a checked row and a selected grid row are needed. With no selection, the
                 // warning is shown and nothing is encoded.
@@ -697,8 +694,8 @@ namespace WindowsApplication1
                         int w = 0, h = 0;
                         // Splits the "width*height" setting on '*'. For example, "320*240" gives w
                         // = 320 and h = 240.
-                        w = int.Parse(strFrameSize.Split('*')[0].ToString());
-                        h = int.Parse(strFrameSize.Split('*')[1].ToString());
+                        w = int.Parse(strFrameSize.Split('*')[0]);
+                        h = int.Parse(strFrameSize.Split('*')[1]);
 
                         input.Dimensions = new System.Drawing.Size(w, h);
                     }
@@ -716,11 +713,10 @@ namespace WindowsApplication1
                     {
                         for (int i = 0; i < dgFiles.RowCount; i++)
                         {
-                            System.Data.DataView fmt = (DataView)dgFiles.DataSource;
                             if (dgFiles.Rows[i].Cells[0].Value.ToString() != "")
                             {
                                 
-                                if (Convert.ToBoolean(dgFiles.Rows[i].Cells[0].Value) == true)
+                                if (Convert.ToBoolean(dgFiles.Rows[i].Cells[0].Value))
                                 {
                                     blChecked = true;
 
@@ -806,7 +802,7 @@ namespace WindowsApplication1
         }
 
         /// <summary>
-        /// Kills the process.
+        /// Kills every tracked encoder process.
         /// </summary>
         private void KillProcess()
         {
@@ -834,7 +830,6 @@ namespace WindowsApplication1
         {
             if (DelSourceFile)
             {
-                bool blChecked = false;
                 if (dgFiles.RowCount > 0)
                 {
                     
@@ -843,15 +838,14 @@ namespace WindowsApplication1
                     // they are deleted.
                     KillProcess();
 
-                    System.Data.DataView fmt = (DataView)dgFiles.DataSource;
                     for (int i = 0; i < dgFiles.RowCount; i++)
                     {
-                            string Path = dgFiles.Rows[i].Cells[1].Value.ToString();
-                            if (File.Exists(Path))
+                            string path = dgFiles.Rows[i].Cells[1].Value.ToString();
+                            if (File.Exists(path))
                             {
                                 try
                                 {
-                                    File.Delete(Path);
+                                    File.Delete(path);
                                 }
                                 catch (Exception) { }
                             }
@@ -861,7 +855,7 @@ namespace WindowsApplication1
         }
         
         /// <summary>
-        /// Encoder_s the progress event.
+        /// Handles the progress and completion events of each encoder.
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="args">The <see cref="FxVideoEncoder.EncoderProgressEventArgs"/> instance containing the event data.</param>
@@ -884,7 +878,7 @@ namespace WindowsApplication1
                         {
                             if (ProcessProgress_p.TryGetValue(pId, out currentProgress))
                             {
-                                totalProgress += (double)currentProgress;
+                                totalProgress += currentProgress;
                                 numItems++;
                             }
                         }
@@ -893,7 +887,7 @@ namespace WindowsApplication1
                         if (numItems == 0)
                             totalProgress = 0;
                         else                        
-                            totalProgress = totalProgress / (double)numItems;
+                            totalProgress = totalProgress / numItems;
                         
                         this.progBar.Value = totalProgress;
                         int twoDigitProgress = Convert.ToInt32(totalProgress);
